@@ -43,11 +43,10 @@ namespace EasyWebConfigUpdate
                                     Console.WriteLine("configuration file to change: " + config_file);
                                     Console.WriteLine("connection_type attribute: " + conn_att[0]);
                                     Console.WriteLine("url attribute: " + conn_att[1]);
-                                    // Plain string replace over the whole connection string: every
-                                    // ".svc" and every lowercase "=wcf" anywhere is rewritten, not
-                                    // only in the first two entries. An uppercase "=WCF" passes
-                                    // the check above but is left unchanged.
-                                    connection_string = connection_string.Replace(".svc", ".asmx").Replace("=wcf", "=asmx");
+                                    // Plain string replace over the whole connection string, ignoring
+                                    // case: every ".svc" and every "=wcf" anywhere is rewritten, not
+                                    // only in the first two entries.
+                                    connection_string = connection_string.Replace(".svc", ".asmx", StringComparison.OrdinalIgnoreCase).Replace("=wcf", "=asmx", StringComparison.OrdinalIgnoreCase);
                                     Console.WriteLine("new connection string: " + connection_string);
 
                                     centaur_connection_element.Attribute("connection_string").Value = connection_string;

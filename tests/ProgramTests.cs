@@ -63,12 +63,14 @@ namespace EasyWebConfigUpdate.Tests
             File.WriteAllText(Install("EasyWebBad", ""), "not xml");
             string url_first = Install("EasyWebUrlFirst", "url=http://host/A.svc;connection_type=wcf");
             string good = Install("EasyWebGood", "connection_type=wcf;url=http://host/Good.svc");
+            string upper_case = Install("EasyWebUpperCase", "connection_type=WCF;url=http://host/B.SVC");
 
             string output = Run();
 
             Assert.Contains("reading configuration XML error: ", output);
             Assert.Equal("connection_type=asmx;url=http://host/Good.asmx", ConnectionString(good));
             Assert.Equal("url=http://host/A.svc;connection_type=wcf", ConnectionString(url_first));
+            Assert.Equal("connection_type=asmx;url=http://host/B.asmx", ConnectionString(upper_case));
         }
     }
 }
