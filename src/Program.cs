@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace EasyWebConfigUpdate
 {
@@ -43,10 +44,10 @@ namespace EasyWebConfigUpdate
                                     Console.WriteLine("configuration file to change: " + config_file);
                                     Console.WriteLine("connection_type attribute: " + conn_att[0]);
                                     Console.WriteLine("url attribute: " + conn_att[1]);
-                                    // Plain string replace over the whole connection string, ignoring
-                                    // case: every ".svc" and every "=wcf" anywhere is rewritten, not
-                                    // only in the first two entries.
-                                    connection_string = connection_string.Replace(".svc", ".asmx", StringComparison.OrdinalIgnoreCase).Replace("=wcf", "=asmx", StringComparison.OrdinalIgnoreCase);
+                                    // Replace over the whole connection string, ignoring case: every
+                                    // ".svc" and every "=wcf" (spaces after the "=" allowed) anywhere
+                                    // is rewritten, not only in the first two entries.
+                                    connection_string = Regex.Replace(connection_string.Replace(".svc", ".asmx", StringComparison.OrdinalIgnoreCase), @"=(\s*)wcf", "=$1asmx", RegexOptions.IgnoreCase);
                                     Console.WriteLine("new connection string: " + connection_string);
 
                                     centaur_connection_element.Attribute("connection_string").Value = connection_string;

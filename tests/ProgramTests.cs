@@ -64,6 +64,7 @@ namespace EasyWebConfigUpdate.Tests
             string url_first = Install("EasyWebUrlFirst", "url=http://host/A.svc;connection_type=wcf");
             string good = Install("EasyWebGood", "connection_type=wcf;url=http://host/Good.svc");
             string upper_case = Install("EasyWebUpperCase", "connection_type=WCF;url=http://host/B.SVC");
+            string spaced = Install("EasyWebSpaced", "connection_type = Wcf;url=http://host/C.svc");
 
             string output = Run();
 
@@ -71,6 +72,7 @@ namespace EasyWebConfigUpdate.Tests
             Assert.Equal("connection_type=asmx;url=http://host/Good.asmx", ConnectionString(good));
             Assert.Equal("url=http://host/A.svc;connection_type=wcf", ConnectionString(url_first));
             Assert.Equal("connection_type=asmx;url=http://host/B.asmx", ConnectionString(upper_case));
+            Assert.Equal("connection_type = asmx;url=http://host/C.asmx", ConnectionString(spaced));
         }
     }
 }
